@@ -1,0 +1,7 @@
+namespace PassMate.Models {
+  public enum DetailType {
+    Password,
+    CreditCard,
+    Bank
+  }
+}

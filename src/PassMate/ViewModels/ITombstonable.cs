@@ -1,0 +1,9 @@
+using System;
+
+namespace PassMate.ViewModels
+{
+  internal interface ITombstonable
+  {
+    String State { get; set; }
+  }
+}
