@@ -6,7 +6,6 @@ using System.Windows;
 using PassMate.Models;
 using PassMate.Services;
 using PassMate.ViewModels.States;
-using aFx.Data;
 using System.Text;
 
 namespace PassMate.ViewModels.Edit

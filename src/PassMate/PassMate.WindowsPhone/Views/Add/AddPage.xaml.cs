@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Microsoft.Phone.Shell;
 using PassMate.Models;
+using PassMate.ViewModels;
 using PassMate.ViewModels.Add;
 using PassMate.ViewModels.Edit;
 namespace PassMate.Views.Add
