@@ -263,7 +263,8 @@ namespace Phone
                 panorama.p.Select(panorama.i);
                 return;
             }
-            var element = Named(screen.Root, target) ?? screen.Elements.FirstOrDefault(e => Matches(Shows(e), target));
+            var element = Named(screen.Root, target) ?? screen.Elements.FirstOrDefault(e => Matches(Shows(e), target)
+                || (e is ButtonBase && Shows(e).Split(" | ").Any(part => Matches(part, target))));
             if (element == null)
                 throw new PhoneException("nothing to tap called " + target);
             Touch(element);
