@@ -7,7 +7,7 @@ namespace PassMate.Tests
 {
     /// <summary>Gives the in-process tests an isolated store of their own, and runs the tests that use it one at a time.</summary>
     [CollectionDefinition(Name)]
-    public static class Store
+    public class Store
     {
         public const string Name = "store";
 
