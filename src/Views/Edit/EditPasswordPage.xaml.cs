@@ -84,7 +84,7 @@ namespace PassMate.Views.Edit
                 _vm.Details.Clear();
                 foreach (var item in edit.Password)
                 {
-                    _vm.Details.Add(item);
+                    _vm.Details.Add(new DetailsItemViewModel(item.Key, item.Value));
                 }
 
                 _allowDelete = true;

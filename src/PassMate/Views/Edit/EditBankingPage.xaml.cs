@@ -115,7 +115,7 @@ namespace PassMate.Views.Edit
                     _vm.Details.Clear();
                     foreach (DetailsItemViewModel d in dvm.Banking)
                     {
-                        _vm.Details.Add(d);
+                        _vm.Details.Add(new DetailsItemViewModel(d.Key, d.Value));
                     }
 
                     _allowDelete = true;
