@@ -471,7 +471,7 @@ namespace PassMate.ViewModels.Edit
 
 				OtherItems.Clear();
 				{
-					int i = 0;
+					int i = 1;
 					foreach (AccountDetail detail in a.OtherItems)
 					{
 						OtherItems.Add(new OtherDetailsItemViewModel(i, detail.Key, detail.Value));
