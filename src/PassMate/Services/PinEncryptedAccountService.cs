@@ -217,7 +217,7 @@ namespace PassMate.Services {
       try {
         System.Threading.Monitor.Enter(_accounts);
         // If our account list is empty, don't do the max id check. we're starting from 1
-        if (_accounts.Count == 0) {
+        if (_accounts.Count == 0 && src.Id == 0) {
           src.Id = 1;
           _accounts.Add(src);
           _isDirty = true;
