@@ -26,7 +26,7 @@ namespace PassMate
             this.DataContext = App.ViewModel;
             this.RegisterViewModel(App.ViewModel);
 
-            this._firstTimeIn = PhoneApplicationService.Current.StartupMode == StartupMode.Activate;
+            this._firstTimeIn = PhoneApplicationService.Current.StartupMode == StartupMode.Launch;
             App.AccountService.LoadingComplete += AccountService_LoadingComplete;
             this.Loaded += new RoutedEventHandler(this.MainPage_Loaded);
         }
