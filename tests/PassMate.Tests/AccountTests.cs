@@ -13,7 +13,7 @@ namespace PassMate.Tests
     /// <summary>Accounts through the app's own pages: add, the main page, details, edit, delete.</summary>
     public class AccountJobTests
     {
-        private const string Pin = "type HiddenPin 1234; type HiddenConfirmPin 1234; tap save; ";
+        private const string Pin = "type HiddenPin 1234; type HiddenConfirmPin 1234; tap save; tap recent; ";
 
         private const string AddAll = "tap add; tap name; type NameTextBox Bank of X; tap save; "
             + "tap password; type 1 joe; type 2 secret; tap save; tap url; type 1 http://x.com; tap save; "

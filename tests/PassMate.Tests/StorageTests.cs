@@ -15,7 +15,7 @@ namespace PassMate.Tests
 {
     public class StorageTests
     {
-        private const string SetPin = "type HiddenPin 1234; type HiddenConfirmPin 1234; tap save; ";
+        private const string SetPin = "type HiddenPin 1234; type HiddenConfirmPin 1234; tap save; tap recent; ";
         private const string Pin = "tap 1; tap 2; tap 3; tap 4; ";
 
         private static string Add(string name, string user, string pass)
