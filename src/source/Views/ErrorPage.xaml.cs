@@ -63,9 +63,9 @@ namespace PassMate.Views
             emailComposeTask.Subject = "Whiskers Support";
             emailComposeTask.To = "support@mailhost.example";
 
-            if (App.ViewModel.ErrorPageException != null)
+            if (_vm.ErrorPageException != null)
             {
-                var ex = App.ViewModel.ErrorPageException;
+                var ex = _vm.ErrorPageException;
 
                 var strBuilder = new StringBuilder();
 
