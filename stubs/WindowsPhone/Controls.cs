@@ -20,7 +20,6 @@ namespace System.Windows.Controls
         }
 
         public bool IsEnabled { get; set; }
-        public Brush Foreground { get; set; }
         public Brush Background { get; set; }
 
         public bool Focus()

@@ -16,7 +16,6 @@ namespace System.Windows.Data
     public enum BindingMode
     {
         OneWay,
-        OneTime,
         TwoWay
     }
 

@@ -8,9 +8,7 @@ namespace System.Windows.Navigation
     public enum NavigationMode
     {
         New,
-        Back,
-        Forward,
-        Refresh
+        Back
     }
 
     public class NavigationEventArgs : EventArgs

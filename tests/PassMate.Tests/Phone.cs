@@ -32,10 +32,11 @@ namespace PassMate.Tests
             {
                 process.StandardInput.Write(commands.Replace("; ", "\n").Trim() + "\n");
                 process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                var errors = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                return output + errors;
+                var output = process.StandardOutput.ReadToEndAsync();
+                var errors = process.StandardError.ReadToEndAsync();
+                if (!process.WaitForExit(60000))
+                    process.Kill(true);
+                return output.Result + errors.Result;
             }
         }
 
