@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
@@ -126,15 +125,10 @@ namespace Phone
         private static void Input(Action action)
         {
             Frame.Dispatcher.BeginInvoke(action);
-            Dispatcher().Run(Unhandled);
+            Frame.Dispatcher.Run(Unhandled);
             foreach (var root in Shown())
                 Frame.Dispatcher.BeginInvoke(root.RaiseLayoutUpdated);
-            Dispatcher().Run(Unhandled);
-        }
-
-        private static Dispatcher Dispatcher()
-        {
-            return Frame.Dispatcher;
+            Frame.Dispatcher.Run(Unhandled);
         }
 
         private static void Unhandled(Exception ex)

@@ -190,12 +190,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<FrameworkElement> VisualChildren
         {
-            get { return One(Child); }
-        }
-
-        private static IEnumerable<FrameworkElement> One(FrameworkElement child)
-        {
-            return child == null ? Enumerable.Empty<FrameworkElement>() : new[] { child };
+            get { return Control.One(Child); }
         }
     }
 
@@ -246,13 +241,8 @@ namespace System.Windows.Controls
             get { return _itemsSource; }
             set
             {
-                var old = _itemsSource as INotifyCollectionChanged;
-                if (old != null)
-                    old.CollectionChanged -= ItemsSource_CollectionChanged;
+                Follow(_itemsSource, value, ItemsSource_CollectionChanged);
                 _itemsSource = value;
-                var observable = _itemsSource as INotifyCollectionChanged;
-                if (observable != null)
-                    observable.CollectionChanged += ItemsSource_CollectionChanged;
                 Generate();
             }
         }
@@ -272,6 +262,17 @@ namespace System.Windows.Controls
             get { return new[] { _presenter }; }
         }
 
+        /// <summary>Stops following the old items source's changes and follows the new one's.</summary>
+        internal static void Follow(IEnumerable old, IEnumerable value, NotifyCollectionChangedEventHandler changed)
+        {
+            var observable = old as INotifyCollectionChanged;
+            if (observable != null)
+                observable.CollectionChanged -= changed;
+            observable = value as INotifyCollectionChanged;
+            if (observable != null)
+                observable.CollectionChanged += changed;
+        }
+
         internal static ContentPresenter Present(object item, DataTemplate template)
         {
             var container = new ContentPresenter();
@@ -281,7 +282,7 @@ namespace System.Windows.Controls
             return container;
         }
 
-        internal void Generate()
+        private void Generate()
         {
             if (_itemsSource == null)
                 return;

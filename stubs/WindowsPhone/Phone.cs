@@ -256,13 +256,8 @@ namespace Microsoft.Phone.Controls
             get { return _itemsSource; }
             set
             {
-                var old = _itemsSource as INotifyCollectionChanged;
-                if (old != null)
-                    old.CollectionChanged -= ItemsSource_CollectionChanged;
+                ItemsControl.Follow(_itemsSource, value, ItemsSource_CollectionChanged);
                 _itemsSource = value;
-                var observable = _itemsSource as INotifyCollectionChanged;
-                if (observable != null)
-                    observable.CollectionChanged += ItemsSource_CollectionChanged;
                 Generate();
             }
         }

@@ -147,13 +147,12 @@ namespace System.Windows
 
         public object FindName(string name)
         {
-            for (DependencyObject element = this; element != null; element = (element as FrameworkElement) == null ? null : ((FrameworkElement)element).Parent)
+            for (var element = this; element != null; element = element.Parent as FrameworkElement)
             {
-                var scope = element as FrameworkElement;
-                if (scope != null && scope.NameScope != null)
+                if (element.NameScope != null)
                 {
                     object found;
-                    return scope.NameScope.TryGetValue(name, out found) ? found : null;
+                    return element.NameScope.TryGetValue(name, out found) ? found : null;
                 }
             }
             return null;
