@@ -77,6 +77,21 @@ namespace PassMate.Tests
                 Assert.Contains(saved, Phone.Last(output));
             }
         }
+
+        [Fact]
+        public void ADatabaseThatCannotBeReadShowsWhyOnTheErrorPage()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Run(SetPin + Add("Alpha", "alice", "secret1"));
+                File.WriteAllText(Directory.GetFiles(phone.DataFolder, "whisker.db", SearchOption.AllDirectories).Single(), "garbage");
+
+                var output = phone.Run(Pin + "tap email support");
+
+                Assert.Contains("=== /Views/ErrorPage.xaml ===", output);
+                Assert.Contains("innerException message: The data is not protected data.", output);
+            }
+        }
     }
 
     [Collection(Store.Name)]

@@ -143,12 +143,12 @@ namespace PassMate.Services {
     }
 
     public bool ChangeLock(string pin) {
-      _pin = pin;
-      IsLocked = false;
-
       if (pin.Length < 4) {
         return false;
       }
+
+      _pin = pin;
+      IsLocked = false;
 
       var tempKey = Encoding.UTF8.GetBytes(pin);
 
@@ -362,9 +362,9 @@ namespace PassMate.Services {
         return;
 
       try {
+        System.Threading.Monitor.Enter(_accounts);
         var result = e.Result as ObservableCollection<Account>;
 
-        System.Threading.Monitor.Enter(_accounts);
         if (result != null) {
           foreach (var account in result) {
             _accounts.Add(account);
