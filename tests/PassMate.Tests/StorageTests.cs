@@ -79,6 +79,19 @@ namespace PassMate.Tests
         }
 
         [Fact]
+        public void AnEndedDetailPageShowsItsAccountAfterThePin()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Run(SetPin + "tap add; tap name; type NameTextBox Alpha; tap save; tap url; type 1 http://x.com; tap save; "
+                    + "tap note; type 1 my note; tap save; tap save; tap Alpha; tombstone");
+
+                Assert.Equal("=== /Views/DetailPage.xaml?Id=1 ===\nAlpha\nhttp://x.com\nmy note\napp bar: [edit] [delete]\n\nthe app closed\n",
+                    Phone.Last(phone.Run(Pin)));
+            }
+        }
+
+        [Fact]
         public void ADatabaseThatCannotBeReadShowsWhyOnTheErrorPage()
         {
             using (var phone = new Phone())

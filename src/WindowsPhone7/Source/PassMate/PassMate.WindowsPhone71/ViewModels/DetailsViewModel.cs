@@ -167,6 +167,7 @@ namespace PassMate.ViewModels
                 this.Name = personalInformation.Name;
 
                 this.Icon = GetIconForIconId(personalInformation.Icon);
+                this.HasIcon = false;
                 if (null != this.Icon)
                 {
                     this.HasIcon = true;
@@ -176,9 +177,11 @@ namespace PassMate.ViewModels
                 NotifyPropertyChanged("HasIcon");                
 
                 this.Url = personalInformation.Url;
+                NotifyPropertyChanged("Url");
                 NotifyPropertyChanged("HasUrl");
 
                 this.Note = personalInformation.Note;
+                NotifyPropertyChanged("Note");
                 NotifyPropertyChanged("HasNote");
 
                 this.PasswordDetails.Clear();
