@@ -83,7 +83,7 @@ namespace PassMate.ViewModels
         {
             get
             {
-                if (this.HiddenPin.Length > 0 && this.HiddenConfirmPin.Length > 0 && string.Compare(this.HiddenPin, this.HiddenConfirmPin) == 0)
+                if (this.HiddenPin.Length >= 4 && this.HiddenConfirmPin.Length > 0 && string.Compare(this.HiddenPin, this.HiddenConfirmPin) == 0)
                 {
                     this.ValidationError = string.Empty;
                     return true;

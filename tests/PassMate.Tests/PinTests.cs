@@ -40,8 +40,9 @@ namespace PassMate.Tests
                     "=== /Views/PinSetupPage.xaml ===\nset up your pin\n[1] pin\n[2] confirm pin\n(save) (disabled)",
                     "pin not long enough\n(save) (disabled)",
                     "pins do not match\n(save) (disabled)",
-                    "message box: Sorry: There was a problem with your pin",
+                    "[1] ●●\n[2] ●●\npin not long enough\n(save) (disabled)",
                     "=== /MainPage.xaml?RemoveBackStack=1&FirstTimeIn=1 ===\nwhiskers\nrecent [all]");
+                Assert.DoesNotContain("message box", output);
                 Assert.Contains("app bar: [add]", Phone.Last(output));
                 Assert.EndsWith("the app closed", Phone.Last(output).Trim());
             }
