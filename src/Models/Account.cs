@@ -40,10 +40,7 @@ namespace PassMate.Models
 
 		public override int GetHashCode()
 		{
-			return Id.GetHashCode() ^ Url.GetHashCode() ^
-				   Note.GetHashCode() ^ Name.GetHashCode() ^
-				   Password.GetHashCode() ^ CreditCard.GetHashCode() ^
-				   Banking.GetHashCode() ^ OtherItems.GetHashCode();
+			return Id.GetHashCode();
 		}
 
 		public void AddPassword(string username, string password)
@@ -132,7 +129,7 @@ namespace PassMate.Models
 			{
 				_name = value;
 
-				int i = KEYS.IndexOf(_name.Substring(0,1).ToUpper());
+				int i = _name.Length == 0 ? -1 : KEYS.IndexOf(_name.Substring(0,1).ToUpper());
 
 				if (i == -1)
 					Key = KEYS[0];

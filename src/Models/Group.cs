@@ -21,7 +21,7 @@ namespace PassMate.Models
 
         public override int GetHashCode()
         {
-            return this.Title.GetHashCode() ^ this.Items.GetHashCode();
+            return this.Title.GetHashCode();
         }
 
         public string Title

@@ -170,6 +170,7 @@ namespace PassMate.Tests
             Assert.Equal("Z", new Account { Name = "Zed" }.Key);
             Assert.Equal("#", new Account { Name = "9lives" }.Key);
             Assert.Equal("#", new Account { Name = "_x" }.Key);
+            Assert.Equal("#", new Account { Name = "" }.Key);
         }
 
         [Fact]
