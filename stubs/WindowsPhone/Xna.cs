@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public class SoundEffect
+    public class SoundEffect : IDisposable
     {
         private readonly byte[] _data;
 
@@ -80,6 +80,10 @@ namespace Microsoft.Xna.Framework.Audio
         public SoundEffectInstance CreateInstance()
         {
             return new SoundEffectInstance();
+        }
+
+        public void Dispose()
+        {
         }
 
         private static string ReadTag(byte[] bytes, int offset)

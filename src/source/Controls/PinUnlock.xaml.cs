@@ -15,6 +15,7 @@ namespace PassMate.Controls
     public partial class PinUnlockControl : UserControl
     {
         private PinUnlockViewModel _vm;
+        private SoundEffect _effect;
         private SoundEffectInstance _effectInstance;
 
         public PinUnlockControl()
@@ -56,6 +57,11 @@ namespace PassMate.Controls
 
         private void PinUnlockControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Unloaded cleans up the view model, so each load takes a new one.
+            _vm.Cleanup();
+            _vm = new PinUnlockViewModel(App.AccountService);
+            DataContext = _vm;
+
             if (!DesignerProperties.IsInDesignTool)
             {
                 // When using XNA sound effects in a Silverlight application,
@@ -63,9 +69,10 @@ namespace PassMate.Controls
                 // to enable buffer management and other events
 
                 var titleContainer = TitleContainer.OpenStream("Controls/KbdKeyTap.wav");
-                SoundEffect effect = SoundEffect.FromStream(titleContainer);
+                _effect = SoundEffect.FromStream(titleContainer);
+                titleContainer.Dispose();
                 FrameworkDispatcher.Update(); // Do this once only.
-                _effectInstance = effect.CreateInstance();
+                _effectInstance = _effect.CreateInstance();
                 _effectInstance.IsLooped = false;
             }
         }
@@ -76,6 +83,7 @@ namespace PassMate.Controls
             {
                 _effectInstance.Dispose();
                 _effectInstance = null;
+                _effect.Dispose();
             }
 
             _vm.Cleanup();
