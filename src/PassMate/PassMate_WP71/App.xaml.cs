@@ -196,6 +196,7 @@ namespace PassMate
         /// <param name="e">Args.</param>
         private void Application_Activated(object sender, ActivatedEventArgs e)
         {
+            RootFrame.Navigating -= new NavigatingCancelEventHandler(RootFrame_Navigating);
             RootFrame.Navigating += new NavigatingCancelEventHandler(RootFrame_Navigating);
         }
 
