@@ -201,7 +201,7 @@ namespace PassMate
                     }
                 }
 
-                sb.Completed += (param0, param1) =>
+                sb.Completed += (s, args) =>
                 {
                     if (this.currentSelector != null)
                     {

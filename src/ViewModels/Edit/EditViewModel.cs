@@ -73,17 +73,17 @@ namespace PassMate.ViewModels.Edit
 		{
 			get
 			{
-				if ((_iconId == -1) || (_iconId >= _icons.Count<System.Windows.Media.Imaging.BitmapImage>()))
+				if ((_iconId == -1) || (_iconId >= _icons.Count()))
 					return new System.Windows.Media.Imaging.BitmapImage();
 
-				return _icons.ElementAt<System.Windows.Media.Imaging.BitmapImage>(IconId);
+				return _icons.ElementAt(IconId);
 			}
 		}
 		public bool HasIcon
 		{
 			get
 			{
-				if ((_iconId == -1) || (_iconId >= _icons.Count<System.Windows.Media.Imaging.BitmapImage>()))
+				if ((_iconId == -1) || (_iconId >= _icons.Count()))
 					return false;
 
 				return true;
