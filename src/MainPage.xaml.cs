@@ -252,10 +252,10 @@ namespace PassMate
 
         private void LongListSelector_Tap(object sender, Microsoft.Phone.Controls.GestureEventArgs e)
         {
-            Microsoft.Phone.Controls.LongListSelector selectedItem = sender as Microsoft.Phone.Controls.LongListSelector;
-            if (null != selectedItem)
+            Microsoft.Phone.Controls.LongListSelector selector = sender as Microsoft.Phone.Controls.LongListSelector;
+            if (null != selector)
             {
-                Account selectedAccount = selectedItem.SelectedItem as Account;
+                Account selectedAccount = selector.SelectedItem as Account;
                 if (null != selectedAccount)
                 {
                     string navUrl = string.Format("/Views/DetailPage.xaml?Id={0}", selectedAccount.Id);

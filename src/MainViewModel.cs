@@ -70,9 +70,9 @@ namespace PassMate
                        from a2 in j.DefaultIfEmpty()
                        select new GroupedAccount(a1.Title, a2);
 
-            foreach (var account in data)
+            foreach (var group in data)
             {
-                AllItems.Add(account);
+                AllItems.Add(group);
             }
 
             var recentAccounts = (from account in accounts

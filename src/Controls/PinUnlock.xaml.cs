@@ -68,9 +68,9 @@ namespace PassMate.Controls
                 // call FrameworkDispatcher.Update to update state periodically
                 // to enable buffer management and other events
 
-                var titleContainer = TitleContainer.OpenStream("Controls/KbdKeyTap.wav");
-                _effect = SoundEffect.FromStream(titleContainer);
-                titleContainer.Dispose();
+                var stream = TitleContainer.OpenStream("Controls/KbdKeyTap.wav");
+                _effect = SoundEffect.FromStream(stream);
+                stream.Dispose();
                 FrameworkDispatcher.Update(); // Do this once only.
                 _effectInstance = _effect.CreateInstance();
                 _effectInstance.IsLooped = false;

@@ -113,15 +113,15 @@ namespace PassMate.Services {
         return false;
       }
 
-      var firstHashKey = settings[HASH_KEY] as string;
+      var storedHash = settings[HASH_KEY] as string;
 
-      var tempKey = Encoding.UTF8.GetBytes(pin);
-      using (var hmac = new HMACSHA256(tempKey)) {
+      var key = Encoding.UTF8.GetBytes(pin);
+      using (var hmac = new HMACSHA256(key)) {
         var buff = Encoding.UTF8.GetBytes(pin);
-        var secondHashKeyBuff = hmac.ComputeHash(buff);
-        var secondHashKey = ConvertToString(secondHashKeyBuff);
+        var hashBuff = hmac.ComputeHash(buff);
+        var hash = ConvertToString(hashBuff);
 
-        if (string.Compare(firstHashKey, secondHashKey) != 0) {
+        if (string.Compare(storedHash, hash) != 0) {
           return false;
         }
       }
@@ -150,15 +150,15 @@ namespace PassMate.Services {
       _pin = pin;
       IsLocked = false;
 
-      var tempKey = Encoding.UTF8.GetBytes(pin);
+      var key = Encoding.UTF8.GetBytes(pin);
 
-      using (var hmac = new HMACSHA256(tempKey)) {
+      using (var hmac = new HMACSHA256(key)) {
         var buff = Encoding.UTF8.GetBytes(pin);
-        var temp = hmac.ComputeHash(buff);
-        var result = ConvertToString(temp);
+        var hashBuff = hmac.ComputeHash(buff);
+        var hash = ConvertToString(hashBuff);
 
         var settings = System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings;
-        settings[HASH_KEY] = result;
+        settings[HASH_KEY] = hash;
         settings[HASH_KEY_LENGTH] = pin.Length;
       }
 

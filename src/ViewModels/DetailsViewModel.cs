@@ -160,13 +160,13 @@ namespace PassMate.ViewModels
         {
             this.Id = id;
 
-            Account personalInformation = this.Service.GetAccount(id);
-            if (null != personalInformation)
+            Account account = this.Service.GetAccount(id);
+            if (null != account)
             {
-                this.Id = personalInformation.Id;
-                this.Name = personalInformation.Name;
+                this.Id = account.Id;
+                this.Name = account.Name;
 
-                this.Icon = GetIconForIconId(personalInformation.Icon);
+                this.Icon = GetIconForIconId(account.Icon);
                 this.HasIcon = false;
                 if (null != this.Icon)
                 {
@@ -176,37 +176,37 @@ namespace PassMate.ViewModels
                 NotifyPropertyChanged("Icon");
                 NotifyPropertyChanged("HasIcon");                
 
-                this.Url = personalInformation.Url;
+                this.Url = account.Url;
                 NotifyPropertyChanged("Url");
                 NotifyPropertyChanged("HasUrl");
 
-                this.Note = personalInformation.Note;
+                this.Note = account.Note;
                 NotifyPropertyChanged("Note");
                 NotifyPropertyChanged("HasNote");
 
                 this.PasswordDetails.Clear();
-                foreach (AccountDetail detail in personalInformation.Password)
+                foreach (AccountDetail detail in account.Password)
                 {
                     this.PasswordDetails.Add(new DetailsItemViewModel(detail.Key, detail.Value));
                 }
                 NotifyPropertyChanged("HasPasswordDetails");
 
                 this.CreditCardDetails.Clear();
-                foreach (AccountDetail detail in personalInformation.CreditCard)
+                foreach (AccountDetail detail in account.CreditCard)
                 {
                     this.CreditCardDetails.Add(new DetailsItemViewModel(detail.Key, detail.Value));
                 }
                 NotifyPropertyChanged("HasCreditCardDetails");
 
                 this.BankingDetails.Clear();
-                foreach (AccountDetail detail in personalInformation.Banking)
+                foreach (AccountDetail detail in account.Banking)
                 {
                     this.BankingDetails.Add(new DetailsItemViewModel(detail.Key, detail.Value));
                 }
                 NotifyPropertyChanged("HasBankingDetails");
 
                 this.OtherDetails.Clear();
-                foreach (AccountDetail detail in personalInformation.OtherItems)
+                foreach (AccountDetail detail in account.OtherItems)
                 {
                     this.OtherDetails.Add(new DetailsItemViewModel(detail.Key, detail.Value));
                 }

@@ -19,10 +19,10 @@ namespace PassMate.Views
             DataContext = _vm;
             RegisterViewModel(_vm);
 
-            Loaded += PinLockPage_Loaded;
+            Loaded += PinChangePage_Loaded;
         }
 
-        private void PinLockPage_Loaded(object sender, RoutedEventArgs e)
+        private void PinChangePage_Loaded(object sender, RoutedEventArgs e)
         {
             _vm.Pin = "pin";
             _vm.ConfirmPin = "confirm pin";

@@ -18,10 +18,10 @@ namespace PassMate.Views
             _vm = new PinLockViewModel(App.AccountService);
             this.DataContext = _vm;
 
-            this.Loaded += new RoutedEventHandler(PinLockPage_Loaded);
+            this.Loaded += new RoutedEventHandler(PinSetupPage_Loaded);
         }
 
-        private void PinLockPage_Loaded(object sender, RoutedEventArgs e)
+        private void PinSetupPage_Loaded(object sender, RoutedEventArgs e)
         {
             _vm.Pin = "pin";
             _vm.ConfirmPin = "confirm pin";

@@ -112,7 +112,7 @@ namespace PassMate.ViewModels.Edit
             get 
             {
                 // Serialize the view state of this model
-                EditOtherViewModelState oitm = new EditOtherViewModelState()
+                EditOtherViewModelState state = new EditOtherViewModelState()
                 {
                     Id = this.Id,
                     IsValid = this.IsValid,
@@ -121,7 +121,7 @@ namespace PassMate.ViewModels.Edit
                 };
 
 
-                return Service.Encrypt<EditOtherViewModelState>(oitm);
+                return Service.Encrypt<EditOtherViewModelState>(state);
             }
             set
             {
@@ -167,13 +167,13 @@ namespace PassMate.ViewModels.Edit
                 return;
             }
 
-            EditOtherViewModelState oitm = Service.Decrypt<EditOtherViewModelState>(_savedState);
-            if (null != oitm)
+            EditOtherViewModelState state = Service.Decrypt<EditOtherViewModelState>(_savedState);
+            if (null != state)
             {
-                this.Id = oitm.Id;
-                this.IsValid = oitm.IsValid;
-                this.Key = oitm.Key;
-                this.Value = oitm.Value;
+                this.Id = state.Id;
+                this.IsValid = state.IsValid;
+                this.Key = state.Key;
+                this.Value = state.Value;
             }
             _savedState = string.Empty;
 

@@ -23,8 +23,8 @@ namespace PassMate.ViewModels.Edit
             _savedState = string.Empty;
 
             // Create default Password detail types
-            var p = PassMate.Models.Account.GetDetailsForType(DetailType.Password);
-            foreach (var d in p)
+            var details = PassMate.Models.Account.GetDetailsForType(DetailType.Password);
+            foreach (var d in details)
             {
                 _details.Add(new DetailsItemViewModel(d.Key, d.Value));
             }
@@ -61,7 +61,7 @@ namespace PassMate.ViewModels.Edit
             get 
             {
                 // Serialize the view state of this model
-                DetailsViewModelState dvms = new DetailsViewModelState()
+                DetailsViewModelState state = new DetailsViewModelState()
                 {
                     IsValid = this.IsValid,
                 };
@@ -70,11 +70,11 @@ namespace PassMate.ViewModels.Edit
                 {
                     foreach (var d in this.Details)
                     {
-                        dvms.Details.Add(new AccountDetail(d.Key, d.Value));
+                        state.Details.Add(new AccountDetail(d.Key, d.Value));
                     }
                 }
 
-                return Service.Encrypt<DetailsViewModelState>(dvms);
+                return Service.Encrypt<DetailsViewModelState>(state);
             }
             set
             {
@@ -133,14 +133,14 @@ namespace PassMate.ViewModels.Edit
                 return;
             }
 
-            DetailsViewModelState dvms = Service.Decrypt<DetailsViewModelState>(_savedState);
+            DetailsViewModelState state = Service.Decrypt<DetailsViewModelState>(_savedState);
 
-            if (null != dvms)
+            if (null != state)
             {
-                this.IsValid = dvms.IsValid;
+                this.IsValid = state.IsValid;
 
                 this.Details.Clear();
-                foreach (var d in dvms.Details)
+                foreach (var d in state.Details)
                 {
                     this.Details.Add(new DetailsItemViewModel(d.Key, d.Value));
                 }

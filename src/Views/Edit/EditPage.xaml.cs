@@ -24,7 +24,7 @@ namespace PassMate.Views.Edit
             this.DataContext = _vm;
             RegisterViewModel(_vm);
 
-            this.Loaded += new RoutedEventHandler(AddPage_Loaded);
+            this.Loaded += new RoutedEventHandler(EditPage_Loaded);
         }
 
         protected override void OnViewModelPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
@@ -38,7 +38,7 @@ namespace PassMate.Views.Edit
             }
         }
 
-        private void AddPage_Loaded(object sender, RoutedEventArgs e)
+        private void EditPage_Loaded(object sender, RoutedEventArgs e)
         {
             var visibility = (Visibility)Resources["PhoneLightThemeVisibility"];
             if (visibility == Visibility.Visible)
