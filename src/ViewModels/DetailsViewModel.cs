@@ -221,9 +221,7 @@ namespace PassMate.ViewModels
         /// <returns>The delete.</returns>
         public bool Delete(Uri targetUri)
         {
-            bool isDeleted = this.Service.DeleteAccount(this.Id);
-
-            return isDeleted;
+            return this.Service.DeleteAccount(this.Id);
         }
 
         /// <summary>

@@ -47,8 +47,7 @@ namespace PassMate.Views
             catch (System.Exception ex)
             {
                 const string Message = "I was unable to send an email to support.  Do you have an account setup?  Perhaps you can try again later.";
-                aFx.ApplicationException aFxEx = new aFx.ApplicationException(Message, ex);
-                throw aFxEx;
+                throw new aFx.ApplicationException(Message, ex);
             }
         }
 

@@ -700,15 +700,11 @@ namespace PassMate.ViewModels.Add
                     // Credit card number, try format (MasterCard / Visa).
                     if (value.Length == 16)
                     {
-                        string cc = string.Format("{0} {1} {2} {3}", value.Substring(0, 4), value.Substring(4, 4), value.Substring(8, 4), value.Substring(12, 4));
- 
-                        return cc;
+                        return string.Format("{0} {1} {2} {3}", value.Substring(0, 4), value.Substring(4, 4), value.Substring(8, 4), value.Substring(12, 4));
                     }
                     else if (value.Length == 15)
                     {
-                        string cc = string.Format("{0} {1} {2}", value.Substring(0, 4), value.Substring(4, 6), value.Substring(10, 5));
-  
-                        return cc;
+                        return string.Format("{0} {1} {2}", value.Substring(0, 4), value.Substring(4, 6), value.Substring(10, 5));
                     }
                 }
             }

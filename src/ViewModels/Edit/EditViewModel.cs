@@ -561,15 +561,13 @@ namespace PassMate.ViewModels.Edit
 				{
 					if (value.Length == 16)
 					{
-						string ccnumber = string.Format("{0} {1} {2} {3}", value.Substring(0, 4), value.Substring(4,4),
-																		   value.Substring(8,4), value.Substring(12,4));
-						return ccnumber;
+						return string.Format("{0} {1} {2} {3}", value.Substring(0, 4), value.Substring(4,4),
+																   value.Substring(8,4), value.Substring(12,4));
 					}
 					else if (value.Length == 15)
 					{
-						string ccnumber = string.Format("{0} {1} {2}", value.Substring(0, 4), value.Substring(4, 6),
-																	  value.Substring(10,5));
-						return ccnumber;
+						return string.Format("{0} {1} {2}", value.Substring(0, 4), value.Substring(4, 6),
+															  value.Substring(10,5));
 					}
 				}
 

@@ -311,7 +311,7 @@ namespace PassMate.Views.Edit
                     if (i + 1 < _textBoxes.Count)
                     {
                         // Focus on next text box
-                        TextBox textBox = _textBoxes[i + 1] as TextBox;
+                        TextBox textBox = _textBoxes[i + 1];
                         textBox.Focus();
 
                         // And re-select all the text
