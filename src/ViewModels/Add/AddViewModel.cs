@@ -512,11 +512,11 @@ namespace PassMate.ViewModels.Add
 
                 foreach (var item in _password)
                 {
-                    if (item.Key.CompareTo("USERNAME") == 0)
+                    if (item.Key.CompareTo(Account.USERNAME_KEY) == 0)
                     {
                         username = item.Value;
                     }
-                    else if (item.Key.CompareTo("PASSWORD") == 0)
+                    else if (item.Key.CompareTo(Account.PASSWORD_KEY) == 0)
                     {
                         password = item.Value;
                     }
@@ -533,15 +533,15 @@ namespace PassMate.ViewModels.Add
 
                 foreach (var item in _creditCard)
                 {
-                    if (item.Key.CompareTo("CC") == 0)
+                    if (item.Key.CompareTo(Account.CREDITCARDNUMBER_KEY) == 0)
                     {
                         cardNumber = item.Value;
                     }
-                    else if (item.Key.CompareTo("CCEXPIRY") == 0)
+                    else if (item.Key.CompareTo(Account.CREDITCARDEXPIRY_KEY) == 0)
                     {
                         cardExpiry = item.Value;
                     }
-                    else if (item.Key.CompareTo("CCV") == 0)
+                    else if (item.Key.CompareTo(Account.CREDITCARDSECURITYCODE_KEY) == 0)
                     {
                         cardVerification = item.Value;
                     }
@@ -557,11 +557,11 @@ namespace PassMate.ViewModels.Add
 
                 foreach (var item in _banking)
                 {
-                    if (item.Key.CompareTo("BANKACCOUNT") == 0)
+                    if (item.Key.CompareTo(Account.BANKACCOUNTNUMBER_KEY) == 0)
                     {
                         number = item.Value;
                     }
-                    else if (item.Key.CompareTo("BANKROUTE") == 0)
+                    else if (item.Key.CompareTo(Account.BANKROUTINGNUMBER_KEY) == 0)
                     {
                         route = item.Value;
                     }
